@@ -963,6 +963,7 @@ namespace SnapWpfLibrary.AppWindowSnap
                         // ignores requests while the display list is empty or partly built.
                         Reset();
                         InitDisplays();
+                        Application.Current.Dispatcher.Invoke(new Action(() => appWindowSnapBand?.UpdateDisplaysInfo(displays)));
 
                         #region Calculate the scale ratio of the first display
                         // WPF reports the primary width in device-independent units while WinForms
