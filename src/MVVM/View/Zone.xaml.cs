@@ -4,7 +4,8 @@ using SnapWpfLibrary.AppWindowSnap.MVVM.ViewModel;
 namespace SnapWpfLibrary.AppWindowSnap.MVVM.View
 {
     /// <summary>
-    /// One zone of a band canvas; the band sets its Width and Height, which its hit tests use.
+    /// One zone of a band canvas; the band sets its Width and Height, which its hit tests use,
+    /// and holds the brushes it is drawn with.
     /// </summary>
     public partial class Zone : UserControl
     {
