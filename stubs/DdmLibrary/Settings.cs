@@ -1,9 +1,11 @@
 /*
  * Stand-in for the host program's DdmLibrary settings: the monitors the host manages, the virtual
- * desktop of each and its recently used (MRU) layout numbers, read once from DdmSettings.json
- * beside the program. A monitor or desktop not in the file gets desktop 0 and the MRU list 1, 2,
- * 3, 4. Also the predefined layouts of each orientation, keyed "0" up, with an overlapping one
- * under "1000"; each zone is "left,top,right,bottom" as fractions of the working area.
+ * desktop of each and its recently used (MRU) layout numbers, read from DdmSettings.json beside
+ * the program on each call, so a change of the file shows at the next refresh job (the list of
+ * managed monitors is kept as it was when the controller was created). A monitor or desktop not
+ * in the file gets desktop 0 and the MRU list 1, 2, 3, 4. Also the predefined layouts of each
+ * orientation, keyed "0" up, with an overlapping one under "1000"; each zone is
+ * "left,top,right,bottom" as fractions of the working area.
  */
 using System.IO;
 using System.Text.Json;
@@ -14,7 +16,7 @@ namespace DdmLibrary
 
     internal static class SettingsFile
     {
-        internal static readonly List<ManagedMonitor> Monitors = Load();
+        internal static List<ManagedMonitor> Monitors => Load();
 
         private static List<ManagedMonitor> Load()
         {
