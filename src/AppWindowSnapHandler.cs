@@ -960,21 +960,30 @@ namespace SnapWpfLibrary.AppWindowSnap
                         //-----------------------------------------------------------------------------
                         SetIsStopSnap(true);
                         // isStopSnap stays true through Reset and InitDisplays, so DoShiftJob
-                        // ignores requests while the display list is empty or partly built.
-                        Reset();
-                        InitDisplays();
-                        Application.Current.Dispatcher.Invoke(new Action(() => appWindowSnapBand?.UpdateDisplaysInfo(displays)));
+                        // ignores requests while the display list is empty or partly built. It is
+                        // cleared even when the rebuild throws, or no later Shift job would run.
+                        try
+                        {
+                            Reset();
+                            InitDisplays();
+                            // The new display records start outside the span, so their flags are
+                            // set again from the span record.
+                            UpdateAllDisplaysSpanArea();
+                            Application.Current.Dispatcher.Invoke(new Action(() => appWindowSnapBand?.UpdateDisplaysInfo(displays)));
 
-                        #region Calculate the scale ratio of the first display
-                        // WPF reports the primary width in device-independent units while WinForms
-                        // Screen reports pixels, so the quotient is the primary scale.
-                        double actualDPI = SystemParameters.PrimaryScreenWidth;
-                        int OSStandardDPI = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
+                            #region Calculate the scale ratio of the first display
+                            // WPF reports the primary width in device-independent units while WinForms
+                            // Screen reports pixels, so the quotient is the primary scale.
+                            double actualDPI = SystemParameters.PrimaryScreenWidth;
+                            int OSStandardDPI = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
 
-                        primaryScreenScale = OSStandardDPI / actualDPI;
-                        #endregion
-
-                        SetIsStopSnap(false);
+                            primaryScreenScale = OSStandardDPI / actualDPI;
+                            #endregion
+                        }
+                        finally
+                        {
+                            SetIsStopSnap(false);
+                        }
                         #endregion
                         break;
 
@@ -1030,8 +1039,10 @@ namespace SnapWpfLibrary.AppWindowSnap
                     case SnapJob.UpdateAllDisplaysSpanArea:
                         #region Update All Displays Span Area.
                         // Runs on the worker thread and changes DisplayInfo fields without the
-                        // dispatcher.
-                        UpdateAllDisplaysSpanArea();
+                        // dispatcher. Before displays exist it waits behind other queued jobs only:
+                        // with none queued it would be restarted at once, without end.
+                        if (GetIsInitDisplaysDone() || jobsQueue.Count > 0)
+                            UpdateAllDisplaysSpanArea();
                         #endregion
                         break;
                 }
@@ -1225,11 +1236,11 @@ namespace SnapWpfLibrary.AppWindowSnap
                                     zoneRatioList.Sort((x, y) => -x.Area().CompareTo(y.Area()));
                                 }
 
-                                // The name records the MRU position, not the result position: if
+                                // The name records the result position, not the MRU position: if
                                 // the first MRU entry is skipped, the first layout added is still
-                                // named MRU_2. These names match the band canvas names used by the
-                                // highlight and snap code.
-                                _result.Add(new EALayout() { LayoutID = selectedLayout, LayoutName = $"MRU_{MRUIndex + 1}", RatioZones = zoneRatioList });
+                                // named MRU_1. These names match the band canvas each layout is
+                                // painted on, which the highlight and snap code look up.
+                                _result.Add(new EALayout() { LayoutID = selectedLayout, LayoutName = $"MRU_{_result.Count + 1}", RatioZones = zoneRatioList });
                             }
                         }
                     }
@@ -1474,7 +1485,8 @@ namespace SnapWpfLibrary.AppWindowSnap
         /// Once displays exist, marks each display whose serial is in the span record as in-span
         /// with the current span rectangle and clears the others to a zero rectangle. Before that,
         /// the job is queued once, skipping duplicates, without starting the worker; it runs when a
-        /// later DoJob or completion dequeues it.
+        /// later DoJob or completion dequeues it. HandlerBGW_DoWork drops it instead when nothing
+        /// else is queued.
         /// </summary>
         private void UpdateAllDisplaysSpanArea()
         {
@@ -1588,7 +1600,8 @@ namespace SnapWpfLibrary.AppWindowSnap
         }
 
         /// <summary>
-        /// Span flags on the displays are recomputed only when the rectangle actually changes.
+        /// Span flags on the displays are recomputed only when the rectangle actually changes. Once
+        /// displays exist this is a job, so it never runs while the worker rebuilds the list.
         /// </summary>
         public void SetSpanModeWorkArea(Rect r)
         {
@@ -1596,7 +1609,10 @@ namespace SnapWpfLibrary.AppWindowSnap
             {
                 spanModeWorkArea = r;
 
-                UpdateAllDisplaysSpanArea();
+                if (GetIsInitDisplaysDone())
+                    DoJob(new object[] { SnapJob.UpdateAllDisplaysSpanArea });
+                else
+                    UpdateAllDisplaysSpanArea();
             }
         }
 

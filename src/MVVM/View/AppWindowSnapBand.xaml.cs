@@ -66,7 +66,7 @@ namespace SnapWpfLibrary.AppWindowSnap.MVVM.View
         /// Gets the native handle and sets the tool-window styles before anything is shown, then
         /// paints the map and previews. The paint code reads LayoutWidth, LayoutHeight and the
         /// margin straight from the view model, so painting before DataContext is set still works.
-        /// The display must not be null and needs at least four layouts.
+        /// The display must not be null.
         /// </summary>
         public AppWindowSnapBand(List<MVVM.Model.DisplayInfo> _displays, MVVM.Model.DisplayInfo _currentDisplay)
         {
@@ -310,23 +310,26 @@ namespace SnapWpfLibrary.AppWindowSnap.MVVM.View
         }
 
         /// <summary>
-        /// Layouts 0 to 3 map to MRU_1 to MRU_4 in order; fewer than four throws.
+        /// Layouts 0 to 3 map to MRU_1 to MRU_4 in order; with fewer than four the last previews
+        /// stay empty.
         /// </summary>
         private void PrepareMRULayouts()
         {
-            PaintMRULayout(MRU_1, currentShowedDisplay.RatioEALayouts[0]);
-            PaintMRULayout(MRU_2, currentShowedDisplay.RatioEALayouts[1]);
-            PaintMRULayout(MRU_3, currentShowedDisplay.RatioEALayouts[2]);
-            PaintMRULayout(MRU_4, currentShowedDisplay.RatioEALayouts[3]);
+            PaintMRULayout(MRU_1, currentShowedDisplay.RatioEALayouts.ElementAtOrDefault(0));
+            PaintMRULayout(MRU_2, currentShowedDisplay.RatioEALayouts.ElementAtOrDefault(1));
+            PaintMRULayout(MRU_3, currentShowedDisplay.RatioEALayouts.ElementAtOrDefault(2));
+            PaintMRULayout(MRU_4, currentShowedDisplay.RatioEALayouts.ElementAtOrDefault(3));
         }
 
         /// <summary>
         /// Zones are stored as fractions of the layout and scaled by the preview size: Left 0.5 and
         /// Right 1 on a 120-wide preview give left 60 and width 60.
         /// </summary>
-        private void PaintMRULayout(Canvas canvas, MVVM.Model.EALayout eaLayout)
+        private void PaintMRULayout(Canvas canvas, MVVM.Model.EALayout? eaLayout)
         {
             canvas.Children.Clear();
+            if (eaLayout == null)
+                return;
 
             // An id of 1000 or more flags the layout as overlapping, which makes
             // IsCursorInCanvasAnyZone pick the smallest containing zone instead of the first.
