@@ -1600,8 +1600,9 @@ namespace SnapWpfLibrary.AppWindowSnap
         }
 
         /// <summary>
-        /// Span flags on the displays are recomputed only when the rectangle actually changes. Once
-        /// displays exist this is a job, so it never runs while the worker rebuilds the list.
+        /// Span flags on the displays are recomputed only when the rectangle actually changes. This
+        /// is a job, so it never runs while the worker rebuilds the list; a rebuild sets the flags
+        /// of the new displays itself.
         /// </summary>
         public void SetSpanModeWorkArea(Rect r)
         {
@@ -1609,10 +1610,7 @@ namespace SnapWpfLibrary.AppWindowSnap
             {
                 spanModeWorkArea = r;
 
-                if (GetIsInitDisplaysDone())
-                    DoJob(new object[] { SnapJob.UpdateAllDisplaysSpanArea });
-                else
-                    UpdateAllDisplaysSpanArea();
+                DoJob(new object[] { SnapJob.UpdateAllDisplaysSpanArea });
             }
         }
 
