@@ -218,7 +218,7 @@ namespace SnapWpfLibrary.AppWindowSnap
 
         #region Other information
         private IntPtr prevWindowHandle = new IntPtr(0);
-        private IntPtr mLOCATIONCHANGE = new IntPtr(0);
+        private IntPtr _LocationChangeHook = new IntPtr(0);
         private bool IsDraggingWindow = false;
         private Point objLocationChangedPoint = new Point(0, 0);
         private Point lastLocationChangedPoint = new Point(0, 0);
