@@ -451,9 +451,9 @@ namespace SnapWpfLibrary.AppWindowSnap
         {
             SnapJob job = (SnapJob)parameters[1];
 
-            bool bExecuted = (bool)parameters[0];
+            bool isShiftPressAtPush = (bool)parameters[0];
 
-            if (bExecuted == GetIsShiftPress())
+            if (isShiftPressAtPush == GetIsShiftPress())
             {
                 switch (job)
                 {
@@ -873,9 +873,9 @@ namespace SnapWpfLibrary.AppWindowSnap
 
             double diff = appWindowSnapBand.Width * 0.005;
 
-            double actualValue1OfDrawing = appWindowSnapBand.Width * scale;
+            double actualScaledW = appWindowSnapBand.Width * scale;
             // Match test: Width * scale must lie strictly within diff of the expected pixel width.
-            if (!((actualValue1OfDrawing - diff < expectedW) && (expectedW < actualValue1OfDrawing + diff)))
+            if (!((actualScaledW - diff < expectedW) && (expectedW < actualScaledW + diff)))
             {
                 Debug.WriteLine($"      --------------- 第一次預先顯示後，Window大小和所在螢幕Scale不匹配:");
 
@@ -974,10 +974,10 @@ namespace SnapWpfLibrary.AppWindowSnap
                             #region Calculate the scale ratio of the first display
                             // WPF reports the primary width in device-independent units while WinForms
                             // Screen reports pixels, so the quotient is the primary scale.
-                            double actualDPI = SystemParameters.PrimaryScreenWidth;
-                            int OSStandardDPI = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
+                            double scaledPrimaryScreenWidth = SystemParameters.PrimaryScreenWidth;
+                            int primaryScreenWidth = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
 
-                            primaryScreenScale = OSStandardDPI / actualDPI;
+                            primaryScreenScale = primaryScreenWidth / scaledPrimaryScreenWidth;
                             #endregion
                         }
                         finally

@@ -203,11 +203,11 @@ namespace SnapWpfLibrary.AppWindowSnap.MVVM.View
         {
             if (canvas != null && zoneId != -1)
             {
-                foreach (Zone UIItem in canvas.Children)
+                foreach (Zone zone in canvas.Children)
                 {
-                    if (UIItem.GetViewModel().ZoneId == zoneId)
+                    if (zone.GetViewModel().ZoneId == zoneId)
                     {
-                        UIItem.UpdateHighlightStatus(status);
+                        zone.UpdateHighlightStatus(status);
                         break;
                     }
                 }
