@@ -1063,8 +1063,7 @@ namespace SnapWpfLibrary.AppWindowSnap
             {
                 if (jobsQueue.Count > 0)
                 {
-                    LogLevel Info = LogLevel.Debug;
-                    Logger.LogLine(Info, $"AWSnap [Handler] HandlerBGW_RunWorkerCompleted() : there are {jobsQueue.Count} job(s) in queue.");
+                    Logger.LogLine(LogLevel.Debug, $"AWSnap [Handler] HandlerBGW_RunWorkerCompleted() : there are {jobsQueue.Count} job(s) in queue.");
 
                     int waitingCount = 1;
 
@@ -1072,8 +1071,7 @@ namespace SnapWpfLibrary.AppWindowSnap
                     // means 99 polls of about 5 seconds in total.
                     while (handlerBGW.IsBusy)
                     {
-                        LogLevel Info1 = LogLevel.Debug;
-                        Logger.LogLine(Info1, $"AWSnap [Handler] HandlerBGW_RunWorkerCompleted() : handlerBGW.IsBusy=true, wait 50 ms for {waitingCount++} times.");
+                        Logger.LogLine(LogLevel.Debug, $"AWSnap [Handler] HandlerBGW_RunWorkerCompleted() : handlerBGW.IsBusy=true, wait 50 ms for {waitingCount++} times.");
 
                         Thread.Sleep(50);
                         if (waitingCount == 100)
@@ -1303,11 +1301,11 @@ namespace SnapWpfLibrary.AppWindowSnap
                 {
                     // 取得相交區域相對於所在螢幕 WorkingArea 的比例值
 
-                    double lRatio = (double)(screenIntersectRect.Left - srcRect.Left) / (double)srcRect.Width;
-                    double tRatio = (double)(screenIntersectRect.Top - srcRect.Top) / (double)srcRect.Height;
+                    double lRatio = (double)(screenIntersectRect.Left - srcRect.Left) / srcRect.Width;
+                    double tRatio = (double)(screenIntersectRect.Top - srcRect.Top) / srcRect.Height;
 
-                    double rRatio = (double)(screenIntersectRect.Right - srcRect.Left) / (double)srcRect.Width;
-                    double bRatio = (double)(screenIntersectRect.Bottom - srcRect.Top) / (double)srcRect.Height;
+                    double rRatio = (double)(screenIntersectRect.Right - srcRect.Left) / srcRect.Width;
+                    double bRatio = (double)(screenIntersectRect.Bottom - srcRect.Top) / srcRect.Height;
 
                     // 依比例在目標螢幕的 WorkingArea 形成對應的區域，再轉換成實際尺寸
                     var findRecord = displays.Find(x => x.OSDisplayIndex == canvasIntersectZoneId.ToString());

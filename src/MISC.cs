@@ -105,12 +105,7 @@ namespace SnapWpfLibrary.AppWindowSnap
                 return new Rectangle();
             }
 
-            var sourceHandle = source.Handle;
-
-
-
-            var result = GetPixelBoundsToScreen(target);
-            return result;
+            return GetPixelBoundsToScreen(target);
         }
 
         /// <summary>
@@ -147,9 +142,9 @@ namespace SnapWpfLibrary.AppWindowSnap
         /// </summary>
         public static void DisableShowWhenAltF4(IntPtr wHandle)
         {
-            uint styles = Win32API.NativeMethods.GetWindowLong((IntPtr)wHandle, Win32API.NativeConstants.GWL_EXSTYLE);
-            Win32API.NativeMethods.SetWindowLong((IntPtr)wHandle, Win32API.NativeConstants.GWL_EXSTYLE, styles | Win32API.NativeConstants.WS_EX_TOOLWINDOW); //跬腔AltF4褫鎢
-            Win32API.NativeMethods.SetWindowLong((IntPtr)wHandle, Win32API.NativeConstants.GWL_EXSTYLE, styles | Win32API.NativeConstants.WS_EX_TOOLWINDOW | Win32API.NativeConstants.WS_EX_NOACTIVATE); //跬腔AltF4褫鎢
+            uint styles = Win32API.NativeMethods.GetWindowLong(wHandle, Win32API.NativeConstants.GWL_EXSTYLE);
+            Win32API.NativeMethods.SetWindowLong(wHandle, Win32API.NativeConstants.GWL_EXSTYLE, styles | Win32API.NativeConstants.WS_EX_TOOLWINDOW); //跬腔AltF4褫鎢
+            Win32API.NativeMethods.SetWindowLong(wHandle, Win32API.NativeConstants.GWL_EXSTYLE, styles | Win32API.NativeConstants.WS_EX_TOOLWINDOW | Win32API.NativeConstants.WS_EX_NOACTIVATE); //跬腔AltF4褫鎢
         }
     }
 }

@@ -143,7 +143,6 @@ namespace SnapWpfLibrary.AppWindowSnap.MVVM.View
         {
             Logger.LogLine(LogLevel.USER_ACTION, $"AWSnap HideBand()");
 
-            if (this == null) return;
             this.Hide();
         }
 
@@ -392,24 +391,24 @@ namespace SnapWpfLibrary.AppWindowSnap.MVVM.View
                     intersectCanvas = c;
                     var isOverlap = false;
                     Dictionary<int, int> overlapZonesArea = new Dictionary<int, int>();
-                    foreach (var zone in c.Children)
+                    foreach (Zone zone in c.Children)
                     {
-                        if (!((Zone)zone).GetViewModel().IsBelongOverlapLayout)
+                        if (!zone.GetViewModel().IsBelongOverlapLayout)
                         {
-                            if (IsCursorInTargetBounds((Zone)zone, point, out Rectangle zoneAreaRectangle))
+                            if (IsCursorInTargetBounds(zone, point, out Rectangle zoneAreaRectangle))
                             {
-                                intersectZoneId = ((Zone)zone).GetViewModel().ZoneId;
+                                intersectZoneId = zone.GetViewModel().ZoneId;
                                 break;
                             }
                         }
                         else
                         {
                             isOverlap = true;
-                            if (IsCursorInTargetBounds((Zone)zone, point, out Rectangle zoneAreaRectangle))
+                            if (IsCursorInTargetBounds(zone, point, out Rectangle zoneAreaRectangle))
                             {
                                 // Dictionary.Add throws if two zones in one overlapping layout
                                 // share an id.
-                                overlapZonesArea.Add(((Zone)zone).GetViewModel().ZoneId, zoneAreaRectangle.Width * zoneAreaRectangle.Height);
+                                overlapZonesArea.Add(zone.GetViewModel().ZoneId, zoneAreaRectangle.Width * zoneAreaRectangle.Height);
                             }
                         }
                     }
