@@ -82,7 +82,7 @@ namespace SnapWpfLibrary.AppWindowSnap
             // 200 ms delay before re-checking which display the cursor is on; the tick handler
             // stops the timer, so each start gives a single check.
             objLocationChangedTimer.Interval = TimeSpan.FromMilliseconds(200);
-            objLocationChangedTimer.Tick += new EventHandler(objLocationChangedTimer_Elapsed);
+            objLocationChangedTimer.Tick += new EventHandler(objLocationChangedTimer_Tick);
 
             // 500 ms window in which Shift-dependent jobs pile up on jobsShiftStack before only
             // the newest is run.
@@ -190,7 +190,7 @@ namespace SnapWpfLibrary.AppWindowSnap
         /// </summary>
         private List<DisplayInfo> displays = new List<DisplayInfo>();
         /// <summary>
-        /// Display the band currently belongs to; objLocationChangedTimer_Elapsed compares it with
+        /// Display the band currently belongs to; objLocationChangedTimer_Tick compares it with
         /// the display under the cursor to decide whether to move the band.
         /// </summary>
         private DisplayInfo? currentShowedDisplay = null;
@@ -709,7 +709,7 @@ namespace SnapWpfLibrary.AppWindowSnap
         /// When a band is already shown and the cursor has moved onto another display, hides the
         /// band and shows it again on the new display; a cursor on no known display only logs.
         /// </summary>
-        private void objLocationChangedTimer_Elapsed(object sender, EventArgs e)
+        private void objLocationChangedTimer_Tick(object sender, EventArgs e)
         {
             try
             {
