@@ -1039,10 +1039,8 @@ namespace SnapWpfLibrary.AppWindowSnap
                     case SnapJob.UpdateAllDisplaysSpanArea:
                         #region Update All Displays Span Area.
                         // Runs on the worker thread and changes DisplayInfo fields without the
-                        // dispatcher. Before displays exist it waits behind other queued jobs only:
-                        // with none queued it would be restarted at once, without end.
-                        if (GetIsInitDisplaysDone() || jobsQueue.Count > 0)
-                            UpdateAllDisplaysSpanArea();
+                        // dispatcher.
+                        UpdateAllDisplaysSpanArea();
                         #endregion
                         break;
                 }
@@ -1483,8 +1481,8 @@ namespace SnapWpfLibrary.AppWindowSnap
         /// Once displays exist, marks each display whose serial is in the span record as in-span
         /// with the current span rectangle and clears the others to a zero rectangle. Before that,
         /// the job is queued once, skipping duplicates, without starting the worker; it runs when a
-        /// later DoJob or completion dequeues it. HandlerBGW_DoWork drops it instead when nothing
-        /// else is queued.
+        /// later DoJob or completion dequeues it. It waits behind other queued jobs only: with none
+        /// queued it would be restarted at once, without end, so it is dropped.
         /// </summary>
         private void UpdateAllDisplaysSpanArea()
         {
@@ -1510,7 +1508,7 @@ namespace SnapWpfLibrary.AppWindowSnap
             {
                 lock (jobsQueueLock)
                 {
-                    if (!jobsQueue.Any(x => x.Length > 0 && x[0] is SnapJob queuedJob && queuedJob == SnapJob.UpdateAllDisplaysSpanArea))
+                    if (jobsQueue.Count > 0 && !jobsQueue.Any(x => x.Length > 0 && x[0] is SnapJob queuedJob && queuedJob == SnapJob.UpdateAllDisplaysSpanArea))
                         jobsQueue.Enqueue(new object[] { SnapJob.UpdateAllDisplaysSpanArea });
                 }
             }
